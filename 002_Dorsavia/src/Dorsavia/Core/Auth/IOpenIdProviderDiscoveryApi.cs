@@ -7,7 +7,7 @@ namespace Dorsavia.Core.Auth {
     /// <summary>
     /// OpenID provider configuration discovery API.
     /// </summary>
-    internal interface IOpenIdProviderDiscoveryApi {
+    internal partial interface IOpenIdProviderDiscoveryApi {
         HttpClient Client { get; }
 
         /// <summary>

@@ -7,7 +7,7 @@ using Dorsavia.Core.Validation;
 
 namespace Dorsavia.Core.Auth
 {
-    internal interface IOpenIdProviderDiscoveryApi
+    internal partial interface IOpenIdProviderDiscoveryApi
     {
         /// <summary>
         /// The empty route means the request goes to the base address itself, which is the full
