@@ -48,7 +48,7 @@ namespace Dorsavia.Core.Auth
         {
             // Binding to port 0 lets the OS choose a free port; it is released at once, so another
             // process could take it before the HTTP listener starts.
-            using (var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0))
+            using (var listener = new global::System.Net.Sockets.TcpListener(IPAddress.Loopback, 0))
             {
                 listener.Start();
                 var port = ((IPEndPoint)listener.LocalEndpoint).Port;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using Dorsavia.Enterprise.Api.LicenseConsumption;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;

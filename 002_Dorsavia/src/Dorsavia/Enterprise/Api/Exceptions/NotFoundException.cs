@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using Dorsavia.Enterprise.Api.LicenseConsumption;
 
 namespace Dorsavia.Enterprise.Api.Exceptions
 {
