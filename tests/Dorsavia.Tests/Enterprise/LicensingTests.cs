@@ -1,4 +1,5 @@
 using Dorsavia.Core.Auth;
+using Dorsavia.Core.Config;
 using Dorsavia.Enterprise.Api.Entitlements;
 using Dorsavia.Enterprise.Api.Exceptions;
 using Dorsavia.Enterprise.Api.LicenseConsumption;
@@ -65,7 +66,7 @@ public class LicensingTests(DorsaviaServerFixture server) : IClassFixture<Dorsav
         var recorder = new Recorder();
         var services = new ServiceCollection();
         services.AddHttpClient("Dorsavia.Licensing").AddHttpMessageHandler(() => new IdTokenAuthorizationHttpMessageHandler(new StoredIdToken(token.IdToken))).AddHttpMessageHandler(() => recorder);
-        var factory = new AvailableLicensesClientFactory(new Core.Config.DorsaviaConfigurationBuilder().AddInMemoryCollection(config).Build(), services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>());
+        var factory = new AvailableLicensesClientFactory(new DorsaviaConfigurationBuilder().AddInMemoryCollection(config).Build(), services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>());
         var owner = Guid.NewGuid();
 
         Assert.Empty(await factory.CreateCurrentUserAvailableLicensesClient().GetAvailableLicensesAsync(Item));

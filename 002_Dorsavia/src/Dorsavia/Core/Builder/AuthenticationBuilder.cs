@@ -57,7 +57,7 @@ public class AuthenticationBuilder
     /// <see cref="IOidcConfig.OidcHttpClientName"/>.</param>
     internal ILoginService? Build(DorsaviaConfig config, IHttpClientFactory httpClientFactory)
     {
-        if (config.IdpOAuthAuthorizationUrl == null || config.IdpOAuthTokenUrl == null)
+        if (!CanSignIn(config))
             return null;
 
         var clock = new Clock();
@@ -83,6 +83,11 @@ public class AuthenticationBuilder
         IdTokenProvider = new IdTokenProvider(repository, refreshService, clock, config);
         return new LoginFacade(login, logout, repository);
     }
+
+    /// <summary>
+    /// Whether the settings hold the sign-in endpoints.
+    /// </summary>
+    internal static bool CanSignIn(IOidcConfig config) => config.IdpOAuthAuthorizationUrl != null && config.IdpOAuthTokenUrl != null;
 
     /// <summary>
     /// Sets the timeout of the settings and the User-Agent on an HTTP client of the SDK.

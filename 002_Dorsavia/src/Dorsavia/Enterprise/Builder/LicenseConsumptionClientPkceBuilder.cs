@@ -72,8 +72,9 @@ namespace Dorsavia.Enterprise.Builder
 
             var services = new ServiceCollection();
             services.AddHttpClient(config.OidcHttpClientName, httpClient => authentication.ConfigureHttpClient(config, httpClient));
-            services.AddHttpClient(config.LicenseCheckoutHttpClientName, httpClient => authentication.ConfigureHttpClient(config, httpClient))
-                .AddHttpMessageHandler(() => new IdTokenAuthorizationHttpMessageHandler(authentication.IdTokenProvider!));
+            var licensingHttpClient = services.AddHttpClient(config.LicenseCheckoutHttpClientName, httpClient => authentication.ConfigureHttpClient(config, httpClient));
+            if (AuthenticationBuilder.CanSignIn(config))
+                licensingHttpClient.AddHttpMessageHandler(() => new IdTokenAuthorizationHttpMessageHandler(authentication.IdTokenProvider!));
             var httpClientFactory = services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
 
             var login = authentication.Build(config, httpClientFactory);
