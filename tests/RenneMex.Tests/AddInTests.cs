@@ -2,7 +2,9 @@ using System.Reflection;
 using System.Security.Cryptography;
 using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
+using Cyvelio.Licensing;
 using Cyvelio.Licensing.CyvelioJwt;
+using Dorsavia.Tests.Shared;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
@@ -103,5 +105,38 @@ public class AddInTests
             Console.SetOut(console);
         }
         Assert.Contains("MaritimeLimitsAndBoundaries.CalculateMidline", output.ToString());
+    }
+
+    [Fact]
+    public async Task OnlineSignInIsRefusedCheckoutAndSignsOut()
+    {
+        // The service named in config.json, with the user's token stored under a folder of the test's own.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
+        var server = new DorsaviaServerFixture(5080, "--User:GivenName=Ann");
+        await server.InitializeAsync();
+        try
+        {
+            var manager = new DukeEntLicenseManager(NullLogger.Instance);
+            var states = new List<bool>();
+            manager.LicenseStateChanged += (_, granted) => states.Add(granted);
+
+            Assert.False(await manager.CheckoutLicensesAsync(["MaritimeLimitsBoundaries"]));
+            Assert.Empty(states);
+
+            Assert.True(await manager.LoginAsync());
+            Assert.Equal("Ann", manager.GivenName);
+            Assert.True(manager.HasStoredToken());
+
+            Assert.False(await manager.CheckoutLicensesAsync(["MaritimeLimitsBoundaries"]));
+            Assert.Contains("MaritimeLimitsBoundaries", manager.LastCheckoutError);
+            Assert.Equal([false], states);
+
+            await manager.LogoutAsync();
+            Assert.False(manager.HasStoredToken());
+        }
+        finally
+        {
+            await server.DisposeAsync();
+        }
     }
 }
