@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Logging;
 using Dorsavia.Core.Auth;
 using Dorsavia.Core.Auth.Pkce;
 using Dorsavia.Core.Auth.TokenStore;
@@ -24,11 +23,6 @@ public class AuthenticationBuilder
     /// The User-Agent of the SDK's HTTP requests.
     /// </summary>
     public UserAgentBuilder UserAgentBuilder { get; } = new();
-
-    /// <summary>
-    /// Logger factory of the built services; none unless set.
-    /// </summary>
-    public ILoggerFactory? LoggerFactory { get; set; }
 
     /// <summary>
     /// The id-token provider of the most recent <see cref="Build"/>; authorises requests to the
@@ -69,16 +63,16 @@ public class AuthenticationBuilder
             : new FileSystemAccessTokenStore(_tokenStoreAppName, fileSystem, config,
                 _useEncryption ? new DataProtectionFacade(new DefaultRuntimeInformation(), fileSystem, config, null) : null);
         var refreshService = new AccessTokenRefreshService(config, httpClientFactory, jwksStore, clock);
-        var jwtReader = JwtReaderFactory.CreateReader(httpClientFactory, config.OidcHttpClientName, config.HttpTimeoutSecondsTimeSpan, config.IdpJwksUri, jwksStore, LoggerFactory, new IdpIssuerProvider(config));
+        var jwtReader = JwtReaderFactory.CreateReader(httpClientFactory, config.OidcHttpClientName, config.HttpTimeoutSecondsTimeSpan, config.IdpJwksUri, jwksStore, null, new IdpIssuerProvider(config));
         var repository = new AccessTokenRepository(store, jwtReader, refreshService, clock);
         var jwksService = new JwksService(httpClientFactory, config.OidcHttpClientName, config.HttpTimeoutSecondsTimeSpan, config.IdpJwksUri!, jwksStore);
-        var login = new PkceClient(config, httpClientFactory, config.OidcHttpClientName, jwksService, browser, LoggerFactory);
+        var login = new PkceClient(config, httpClientFactory, config.OidcHttpClientName, jwksService, browser, null);
 
         ILogout logout = config.IdpEndSessionEndpoint == null
             ? new DorsaviaEnterpriseUserLogoutService(config, repository, browser)
             : config.UseAwsCognitoLogout
-                ? new AwsCognitoLogoutService(config, browser, repository, LoggerFactory)
-                : new RelyingPartyInitiatedLogoutService(config, browser, repository, LoggerFactory);
+                ? new AwsCognitoLogoutService(config, browser, repository)
+                : new RelyingPartyInitiatedLogoutService(config, browser, repository);
 
         IdTokenProvider = new IdTokenProvider(repository, refreshService, clock, config);
         return new LoginFacade(login, logout, repository);
