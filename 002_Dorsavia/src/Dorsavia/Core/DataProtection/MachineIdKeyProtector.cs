@@ -57,7 +57,7 @@ internal sealed class MachineIdKeyProtector : IKeyProtector, IDisposable
       return SymmetricEncryption.Decrypt(_key!, data);
     }
 
-    private static string GetMachineId(IFileSystem fileSystem)
+    internal static string GetMachineId(IFileSystem fileSystem)
     {
       // Tries the systemd location, then the D-Bus location, then the host name; the value is
       // trimmed because these files end with a newline.
