@@ -15,7 +15,7 @@ namespace ArcGIS.Desktop.Framework
 
         /// <summary>
         /// Creates, once, the module class that Config.daml in the application's base folder
-        /// declares under this id, and initializes it.
+        /// declares under this id, from the default assembly it names, and initializes it.
         /// </summary>
         public static Module FindModule(string id)
         {
@@ -25,8 +25,9 @@ namespace ArcGIS.Desktop.Framework
             string className = daml.Descendants()
                 .First(e => e.Name.LocalName == "insertModule" && (string)e.Attribute("id") == id)
                 .Attribute("className").Value;
-            Type type = AppDomain.CurrentDomain.GetAssemblies()
-                .Select(a => a.GetType(className)).First(t => t != null);
+            var assembly = System.Reflection.Assembly.LoadFrom(
+                Path.Combine(AppContext.BaseDirectory, (string)daml.Root.Attribute("defaultAssembly")));
+            Type type = assembly.GetType(className, throwOnError: true);
             module = (Module)Activator.CreateInstance(type, nonPublic: true);
             modules[id] = module;
             module.Initialize();
