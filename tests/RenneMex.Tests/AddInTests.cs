@@ -108,6 +108,22 @@ public class AddInTests
     }
 
     [Fact]
+    public void PythonOutputIsReadWhateverStandardErrorHolds()
+    {
+        // The host's Python environment, beside the entry executable, runs the python3 found here.
+        var env = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!, "Python\\envs\\arcgispro-py3");
+        var python = Path.Combine(Directory.CreateDirectory(env).FullName, "python.exe");
+        File.WriteAllText(python, "#!/bin/sh\nexec python3 \"$@\"\n");
+        File.SetUnixFileMode(python, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+
+        var run = Task.Run(() => pyUtils.runPythonCode("import sys; sys.stderr.write('warning\\n' * 20000); print('done')"));
+
+        Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+        Assert.StartsWith("done", run.Result);
+        Assert.Contains(" Error: warning", run.Result);
+    }
+
+    [Fact]
     public async Task OnlineSignInIsRefusedCheckoutAndSignsOut()
     {
         // The service named in config.json, with the user's token stored under a folder of the test's own.

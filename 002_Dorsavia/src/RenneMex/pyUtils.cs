@@ -31,12 +31,14 @@ namespace RenneMex
             start.RedirectStandardError = true;
             start.UseShellExecute = false;
             start.CreateNoWindow = true;
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = start;
             process.Start();
-            //Get the output from the code
+            //Get the output from the code; stderr is read alongside, so neither pipe fills up
+            var errTask = process.StandardError.ReadToEndAsync();
             string result = process.StandardOutput.ReadToEnd();
-            string err = process.StandardError.ReadToEnd();
+            string err = errTask.Result;
+            process.WaitForExit();
             if (!String.IsNullOrEmpty(err))
             {
                 result = String.Format("{0} Error: {1}", result, err);

@@ -65,6 +65,20 @@ public class SignInTests(DorsaviaServerFixture server) : IClassFixture<DorsaviaS
         Assert.False(File.Exists(file));
     }
 
+    [Fact]
+    public async Task InMemoryStoreKeepsTheTokenUntilSignOut()
+    {
+        var login = new AuthenticationBuilder().Build(Config(server.BaseUrl, Directory.CreateTempSubdirectory().FullName), HttpClientFactory())!;
+
+        var token = await login.LoginAsync();
+
+        Assert.Equal(token.IdToken, (await login.LoginAsync()).IdToken);
+        Assert.NotNull(login.AccessTokenRepository.IdTokenSubject);
+        await login.LogoutAsync();
+        Assert.Null(login.AccessTokenRepository.IdTokenSubject);
+        Assert.Null(login.AccessTokenRepository.IdTokenExpiry);
+    }
+
     private class RefusingBrowser : Dorsavia.Core.Auth.IBrowser
     {
         public void OpenUrl(Uri url)

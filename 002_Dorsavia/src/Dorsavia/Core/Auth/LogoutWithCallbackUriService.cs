@@ -75,8 +75,8 @@ namespace Dorsavia.Core.Auth
                 using (var listener = new LogoutLocalHostCallbackListener(_config.EffectiveLogoutRedirectPort, _browser, _config.LogoutSuccessMessage, _config.LogoutRedirectTimeoutSeconds, _loggerFactory))
                 {
                     _logger?.LogDebug("Listening for logout redirect on http://localhost:{Port}{Path}", listener.Port, _config.EffectiveLogoutRedirectPath);
-                    // Port is only set inside the using block; if the call throws, it keeps its
-                    // last value.
+                    // Port is set only while the redirect is awaited, and cleared however the
+                    // wait ends.
                     Port = listener.Port;
 
                     // The redirect URI is URL-encoded because it travels as a query value; its
@@ -88,13 +88,20 @@ namespace Dorsavia.Core.Auth
                     Uri fullLogoutUri = new Uri(_config.IdpEndSessionEndpoint, logoutUriQueryString);
 
                     _logger?.LogDebug("Invoking logout URI: {FullUri}", fullLogoutUri);
-                    var result = await listener.InvokeAsync(fullLogoutUri, cancellationToken).ConfigureAwait(false);
+                    Duende.IdentityModel.OidcClient.Browser.BrowserResult result;
+                    try
+                    {
+                        result = await listener.InvokeAsync(fullLogoutUri, cancellationToken).ConfigureAwait(false);
+                    }
+                    finally
+                    {
+                        Port = null;
+                    }
                     _logger?.LogDebug("Logout completed with result: {Result}", result.ResultType);
 
                     // On timeout or cancel the token is kept, since logout at the provider was not
                     // confirmed.
                     performNormalLogoutProcess = result.ResultType == Duende.IdentityModel.OidcClient.Browser.BrowserResultType.Success;
-                    Port = null;
                 }
             }
             else

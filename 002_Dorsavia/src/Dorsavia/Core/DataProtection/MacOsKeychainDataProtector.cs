@@ -27,26 +27,31 @@ internal class MacOsKeychainDataProtector : BaseDataProtector
         // the key file becomes useless, and a new one must be created.
         string secret = SymmetricEncryption.GenerateAesKeyAndIvString();
         // See: https://ss64.com/mac/security-find-generic-password.html
+        // Interactive mode reads the command from standard input, so the secret never appears in
+        // the process argument list.
         using var process = Process.Start(new ProcessStartInfo
         {
             UseShellExecute = false,
             FileName = PathToSecurityTool,
+            RedirectStandardInput = true,
             RedirectStandardError = true,
             RedirectStandardOutput = true,
-            ArgumentList = {
-                "add-generic-password",
-                "-s", KeychainServiceName,
-                "-a", KeychainAccountName,
-                "-w", secret
-            }
+            ArgumentList = { "-i" }
         });
 
         if (process == null)
             throw new InvalidOperationException("Failed to start security process.");
 
-        // On timeout, ExitCode is read from a process that has not exited, so this throws before
-        // the message is built.
-        if (!process.WaitForExit(KeychainTimeout) || process.ExitCode != 0)
+        process.StandardInput.WriteLine($"add-generic-password -s {KeychainServiceName} -a {KeychainAccountName} -w {secret}");
+        process.StandardInput.Close();
+
+        // On timeout the tool is stopped; it has no exit code to report.
+        if (!process.WaitForExit(KeychainTimeout))
+        {
+            process.Kill();
+            throw new InvalidOperationException("Failed to save new key in macOS Keychain: the security tool timed out.");
+        }
+        if (process.ExitCode != 0)
             throw new InvalidOperationException($"Failed to save new key in macOS Keychain. Exit code: '{process.ExitCode}' stderr: '{process.StandardError.ReadToEnd()}'");
 
         return secret;
@@ -71,7 +76,10 @@ internal class MacOsKeychainDataProtector : BaseDataProtector
             throw new InvalidOperationException("Failed to start security process.");
 
         if (!process.WaitForExit(KeychainTimeout))
+        {
+            process.Kill();
             throw new InvalidOperationException("Failed to initialize macOS Keychain Data Protector.");
+        }
 
         if (process.ExitCode != 0)
         {

@@ -44,6 +44,9 @@ internal class AccessTokenRepository : IAccessTokenRepository, IDisposable
 
     private async Task ParseIdTokenValuesAsync(TokenResponse tokenResponse)
     {
+        // A token without an id token (or none, at logout) leaves no expiry or subject behind.
+        _idTokenExpiry = null;
+        _idTokenSubject = null;
         if (tokenResponse == null)
         {
             return;

@@ -15,9 +15,8 @@ internal class DefaultAccessTokenStore : IAccessTokenStore, IDisposable
 
     public Task<TokenResponse?> LoadAsync(CancellationToken cancellationToken)
     {
-        // Nothing is persisted, so loading always clears the in-memory token.
-        Token = null;
-        return Task.FromResult<TokenResponse?>(null);
+        // Nothing is persisted, so loading returns the token saved in memory.
+        return Task.FromResult(Token);
     }
 
     public Task SaveAsync(TokenResponse tokenResponse) => SaveAsync(tokenResponse, CancellationToken.None);
