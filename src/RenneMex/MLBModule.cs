@@ -56,10 +56,10 @@ namespace RenneMex
         /// Initialize creates exactly one of the two managers, chosen by the UseCyvelioJwt
         /// setting. Methods below test jwtLicenseManager != null to tell the modes apart.
         /// </summary>
-        private DukeEntLicenseManager dukeEntLicenseManger;
+        private DukeEntLicenseManager dukeEntLicenseManager;
 
         // Set when JWT mode is active; guarantees we never also construct a DT client.
-        private Cyvelio.Licensing.CyvelioJwt.CyvelioJwtLicenseManager jwtLicenseManager;
+        private CyvelioJwtLicenseManager jwtLicenseManager;
 
         private ILogger logger;
 
@@ -89,14 +89,14 @@ namespace RenneMex
             }
             else
             {
-                this.dukeEntLicenseManger = new DukeEntLicenseManager(logger);
+                this.dukeEntLicenseManager = new DukeEntLicenseManager(logger);
 
                 // Register the callback before the silent-login attempt so a success
                 // still drives the OnEntLicenseStateChanged path.
-                this.dukeEntLicenseManger.LicenseStateChanged += this.OnEntLicenseStateChanged;
+                this.dukeEntLicenseManager.LicenseStateChanged += this.OnEntLicenseStateChanged;
 
                 // Only sign in silently when a token from a prior sign-in is stored.
-                if (this.dukeEntLicenseManger.HasStoredToken())
+                if (this.dukeEntLicenseManager.HasStoredToken())
                     this.LoginAndCheckoutEntAsync();
             }
 
@@ -116,7 +116,7 @@ namespace RenneMex
         {
             // Uninitialize is synchronous, so the checkout release is started but not awaited.
             this.jwtLicenseManager?.Dispose();
-            this.dukeEntLicenseManger?.ReleaseLicensesAsync();
+            this.dukeEntLicenseManager?.ReleaseLicensesAsync();
             base.Uninitialize();
         }
 
@@ -124,10 +124,10 @@ namespace RenneMex
         private async Task LoginAndCheckoutEntAsync()
         {
             // Null in JWT mode, where there is nothing to sign in to.
-            if (this.dukeEntLicenseManger == null)
+            if (this.dukeEntLicenseManager == null)
                 return;
 
-            bool loginOk = await this.dukeEntLicenseManger.LoginAsync();
+            bool loginOk = await this.dukeEntLicenseManager.LoginAsync();
             if (!loginOk)
             {
                 _ = MessageBox.Show("Sign-in failed. Check the log for details.", "Cyvelio License");
@@ -135,11 +135,11 @@ namespace RenneMex
             }
 
             // Checkout is attempted only after a successful sign-in.
-            bool checkoutOk = await this.dukeEntLicenseManger.CheckoutLicensesAsync(Duke10LicensedItem);
+            bool checkoutOk = await this.dukeEntLicenseManager.CheckoutLicensesAsync(Duke10LicensedItem);
             if (!checkoutOk)
             {
                 // Shows the server's error text when present, and the generic message otherwise.
-                string error = this.dukeEntLicenseManger.LastCheckoutError;
+                string error = this.dukeEntLicenseManager.LastCheckoutError;
                 _ = MessageBox.Show(
                     string.IsNullOrWhiteSpace(error)
                         ? "License checkout failed. Check the log for details."
@@ -183,7 +183,7 @@ namespace RenneMex
         private string LicenseExpiryDateMessage()
         {
             // In JWT mode the sign-in manager is null, so the token's expiry is used.
-            DateTimeOffset? expiry = this.dukeEntLicenseManger?.LicenseExpiry
+            DateTimeOffset? expiry = this.dukeEntLicenseManager?.LicenseExpiry
                 ?? this.jwtLicenseManager?.LicenseExpiry;
             if (expiry is not DateTimeOffset date)
                 return string.Empty;
@@ -217,7 +217,7 @@ namespace RenneMex
                 return;
             }
             // Full sign-out.
-            this.dukeEntLicenseManger?.LogoutAsync();
+            this.dukeEntLicenseManager?.LogoutAsync();
         }
 
         // Releases the checked-out licenses without signing out.
@@ -225,7 +225,7 @@ namespace RenneMex
         {
             // Silent no-op in JWT mode, unlike the button handlers, which show a message.
             if (this.jwtLicenseManager != null) return;
-            this.dukeEntLicenseManger?.ReleaseLicensesAsync();
+            this.dukeEntLicenseManager?.ReleaseLicensesAsync();
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace RenneMex
             }
             else
             {
-                var givenName = this.dukeEntLicenseManger?.GivenName;
+                var givenName = this.dukeEntLicenseManager?.GivenName;
                 info = givenName is not null ? "Signed in as " + givenName
                      : "Not signed in";
             }
@@ -279,7 +279,7 @@ namespace RenneMex
                 else
                 {
                     // Shows the signed-in given name as the caption, and empty when there is none.
-                    wrapper.Caption = this.dukeEntLicenseManger?.GivenName ?? string.Empty;
+                    wrapper.Caption = this.dukeEntLicenseManager?.GivenName ?? string.Empty;
                     wrapper.Tooltip = this.LicenseExpiryDateMessage();
                 }
             }
