@@ -12,7 +12,7 @@ internal static class SymmetricEncryption
     /// Base64 groups 3 bytes into 4 characters, so decodable text must have a length that is a
     /// multiple of 4.
     /// </summary>
-    private const int ThreeOctets = 0x4; // 3 octets = 4 bytes
+    private const int Base64BlockLength = 4; // 3 octets = 4 characters
 
     internal static string GenerateAesKeyAndIvString()
     {
@@ -34,7 +34,7 @@ internal static class SymmetricEncryption
         if (parts.Length != 2)
             throw new ArgumentException("Invalid key/IV string format.", nameof(keyAndIv));
 
-        string keyBs64 = parts[0]
+        string keyBase64 = parts[0]
             .Replace('-', '+')
             .Replace('_', '/');
         string ivBase64 = parts[1]
@@ -43,14 +43,14 @@ internal static class SymmetricEncryption
         // Restores the padding removed at generation. Example: a 32-byte key gives 43 characters,
         // 43 % 4 = 3, so one '=' is added; a 16-byte IV gives 22 characters, so two are added. A
         // remainder of 0 gives 4, which adds nothing.
-        int modulo = ThreeOctets - keyBs64.Length % ThreeOctets;
-        if (modulo < ThreeOctets)
-            keyBs64 = keyBs64.PadRight(keyBs64.Length + modulo, '=');
-        modulo = ThreeOctets - ivBase64.Length % ThreeOctets;
-        if (modulo < ThreeOctets)
+        int modulo = Base64BlockLength - keyBase64.Length % Base64BlockLength;
+        if (modulo < Base64BlockLength)
+            keyBase64 = keyBase64.PadRight(keyBase64.Length + modulo, '=');
+        modulo = Base64BlockLength - ivBase64.Length % Base64BlockLength;
+        if (modulo < Base64BlockLength)
             ivBase64 = ivBase64.PadRight(ivBase64.Length + modulo, '=');
 
-        byte[] key = Convert.FromBase64String(keyBs64);
+        byte[] key = Convert.FromBase64String(keyBase64);
         byte[] iv = Convert.FromBase64String(ivBase64);
 
         var aes = Aes.Create();
@@ -110,7 +110,6 @@ internal static class SymmetricEncryption
         using var msDecrypt = new MemoryStream(Convert.FromBase64String(data));
         using var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read);
         using var srDecrypt = new StreamReader(csDecrypt);
-        string plaintext = srDecrypt.ReadToEnd();
-        return plaintext;
+        return srDecrypt.ReadToEnd();
     }
 }
