@@ -1,6 +1,6 @@
 using Dorsavia.Core.Config.ConfigurationSection;
 using Dorsavia.Core.Validation;
-using MbetConfig = Microsoft.Extensions.Configuration;
+using MsConfig = Microsoft.Extensions.Configuration;
 
 namespace Dorsavia.Core.Config;
 
@@ -12,17 +12,17 @@ public static class ConfigurationSectionExtensions
 {
     /// <summary>
     /// Adds a Microsoft standard configuration section-based configuration using the specfied
-    /// <see cref="MbetConfig.IConfiguration"/>.
+    /// <see cref="MsConfig.IConfiguration"/>.
     /// <para>
     /// Configuration section name defaults to "Dorsavia" and must be the applications main configuration.
     /// </para>
     /// </summary>
     /// <param name="builder">The builder used to create the configuration.</param>
-    /// <param name="configuration"><see cref="MbetConfig.IConfiguration"/> to use as the configuration.</param>
+    /// <param name="configuration"><see cref="MsConfig.IConfiguration"/> to use as the configuration.</param>
     /// <returns>The same builder instance as was given as input.</returns>
     public static DorsaviaConfigurationBuilder AddConfigurationSection(
             this DorsaviaConfigurationBuilder builder,
-            MbetConfig.IConfiguration configuration)
+            MsConfig.IConfiguration configuration)
     {
         // With no section name, the source uses its default section.
         ThrowHelper.ThrowIfNull(builder);
@@ -39,18 +39,18 @@ public static class ConfigurationSectionExtensions
 
     /// <summary>
     /// Adds a Microsoft standard configuration section-based configuration using the specfied
-    /// <see cref="MbetConfig.IConfiguration"/>.
+    /// <see cref="MsConfig.IConfiguration"/>.
     /// <para>
-    /// Configuration section is treated to be the main section in the provided <see cref="MbetConfig.IConfiguration"/>.
+    /// Configuration section is treated to be the main section in the provided <see cref="MsConfig.IConfiguration"/>.
     /// </para>
     /// </summary>
     /// <param name="builder">The builder used to create the configuration.</param>
-    /// <param name="configuration"><see cref="MbetConfig.IConfiguration"/> to use as the configuration.</param>
+    /// <param name="configuration"><see cref="MsConfig.IConfiguration"/> to use as the configuration.</param>
     /// <param name="sectionName">The name of the configuration section to map.</param>
     /// <returns>The same builder instance as was given as input.</returns>
     public static DorsaviaConfigurationBuilder AddConfigurationSection(
             this DorsaviaConfigurationBuilder builder,
-            MbetConfig.IConfiguration configuration,
+            MsConfig.IConfiguration configuration,
             string sectionName)
     {
         ThrowHelper.ThrowIfNull(builder);
@@ -69,17 +69,17 @@ public static class ConfigurationSectionExtensions
 
     /// <summary>
     /// Adds a Microsoft standard configuration section-based configuration using the specfied
-    /// <see cref="MbetConfig.IConfiguration"/>.
+    /// <see cref="MsConfig.IConfiguration"/>.
     /// <para>
     /// Configuration section name defaults to "Dorsavia" and must be the applications main configuration.
     /// </para>
     /// </summary>
     /// <param name="builder">The builder used to create the configuration.</param>
-    /// <param name="configuration"><see cref="MbetConfig.IConfiguration"/> to use as the configuration.</param>
+    /// <param name="configuration"><see cref="MsConfig.IConfiguration"/> to use as the configuration.</param>
     /// <returns>The same builder instance as was given as input.</returns>
     public static AsyncDorsaviaConfigurationBuilder AddConfigurationSection(
             this AsyncDorsaviaConfigurationBuilder builder,
-            MbetConfig.IConfiguration configuration)
+            MsConfig.IConfiguration configuration)
     {
         ThrowHelper.ThrowIfNull(builder);
         // Argument checks other than builder are done by the synchronous overload.
@@ -89,18 +89,18 @@ public static class ConfigurationSectionExtensions
 
     /// <summary>
     /// Adds a Microsoft standard configuration section-based configuration using the specfied
-    /// <see cref="MbetConfig.IConfiguration"/>.
+    /// <see cref="MsConfig.IConfiguration"/>.
     /// <para>
-    /// Configuration section is treated to be the main section in the provided <see cref="MbetConfig.IConfiguration"/>.
+    /// Configuration section is treated to be the main section in the provided <see cref="MsConfig.IConfiguration"/>.
     /// </para>
     /// </summary>
     /// <param name="builder">The builder used to create the configuration.</param>
-    /// <param name="configuration"><see cref="MbetConfig.IConfiguration"/> to use as the configuration.</param>
+    /// <param name="configuration"><see cref="MsConfig.IConfiguration"/> to use as the configuration.</param>
     /// <param name="sectionName">The name of the configuration section to map.</param>
     /// <returns>The same builder instance as was given as input.</returns>
     public static AsyncDorsaviaConfigurationBuilder AddConfigurationSection(
             this AsyncDorsaviaConfigurationBuilder builder,
-            MbetConfig.IConfiguration configuration,
+            MsConfig.IConfiguration configuration,
             string sectionName)
     {
         ThrowHelper.ThrowIfNull(builder);

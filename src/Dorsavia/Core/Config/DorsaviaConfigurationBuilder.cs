@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Configuration;
-using MbetConfig = Microsoft.Extensions.Configuration;
+using MsConfig = Microsoft.Extensions.Configuration;
 
 namespace Dorsavia.Core.Config;
 
@@ -67,7 +67,7 @@ public class DorsaviaConfigurationBuilder
         if (_sources.Count == 0)
             throw new InvalidOperationException("At least one configuration source is required.");
 
-        var builder = new MbetConfig.ConfigurationBuilder();
+        var builder = new MsConfig.ConfigurationBuilder();
         if (BasePath != null)
             builder.SetBasePath(BasePath);
         foreach (var source in _sources)
