@@ -9,8 +9,8 @@ using Dorsavia.Enterprise.Builder;
 namespace Cyvelio.Licensing;
 
 /// <summary>
-/// Manages the dorsavia licensing lifecycle: interactive OIDC login (PKCE) and license
-/// checkout/release via the dorsavia Enterprise client.
+/// Manages the Dorsavia licensing lifecycle: interactive OIDC login (PKCE) and license
+/// checkout/release via the Dorsavia Enterprise client.
 ///
 /// Configuration is read from config.json next to the extension DLL.
 ///

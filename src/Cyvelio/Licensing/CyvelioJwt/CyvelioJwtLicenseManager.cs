@@ -4,7 +4,7 @@ namespace Cyvelio.Licensing.CyvelioJwt;
 
 /// <summary>
 /// Verifies a Cyvelio license JWT offline and tracks its expiry, raising the same
-/// LicenseStateChanged(bool) event as the dorsavia-backed DukeEntLicenseManager.
+/// LicenseStateChanged(bool) event as the Dorsavia-backed DukeEntLicenseManager.
 ///
 /// Lifecycle:
 ///   1. VerifyAsync() reads the configured token, verifies it (signature, lifetime,

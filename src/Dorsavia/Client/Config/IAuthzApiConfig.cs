@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 
 namespace Dorsavia.Client.Config {
     /// <summary>
-    /// The configuration for the 10Duke authorization API.
+    /// The configuration for the Dorsavia authorization API.
     /// </summary>
     public interface IAuthzApiConfig {
         /// <summary>

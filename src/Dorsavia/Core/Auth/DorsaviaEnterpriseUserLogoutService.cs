@@ -9,11 +9,11 @@ using Dorsavia.Core.Validation;
 namespace Dorsavia.Core.Auth
 {
     /// <summary>
-    /// Invokes the DorsaVia Enterprise user logout.
+    /// Invokes the Dorsavia Enterprise user logout.
     /// </summary>
     /// <remarks>
     /// <para>
-    /// The logout URL of DorsaVia Enterprise has the following hack: if the current URL
+    /// The logout URL of Dorsavia Enterprise has the following hack: if the current URL
     /// does not have a hash portion in the path, the logout URL sees if there is an existing session.
     /// If a session exists, it invalidates the session, and redirects back to the requesting URL.
     /// </para>
@@ -52,8 +52,7 @@ namespace Dorsavia.Core.Auth
             // Only scheme and authority of the authorization URL are kept; its path and query are
             // dropped.
             var authority = _config.IdpOAuthAuthorizationUrl;
-            string logoutURI = authority.Scheme + "://" + authority.Authority + "/user/logout";
-            Uri logoutUri = new Uri(logoutURI);
+            Uri logoutUri = new Uri(authority.Scheme + "://" + authority.Authority + "/user/logout");
             // No redirect is awaited, so the token is cleared regardless of whether browser logout
             // succeeds.
             _browser.OpenUrl(logoutUri);
