@@ -120,8 +120,7 @@ public class TokenResponse
             var jwtReader = JwtReaderFactory.CreateReader(httpClientFactory, config.OidcHttpClientName, config.HttpTimeoutSecondsTimeSpan, config.IdpJwksUri, jwksStore, null, new IdpIssuerProvider(config));
             // The id token is parsed with validation on, so a bad signature or wrong issuer
             // surfaces here instead of yielding a user.
-            var user = await UserInformation.FromIdTokenAsync(tokenResponse.IdentityToken, jwtReader).ConfigureAwait(false);
-            response.User = user;
+            response.User = await UserInformation.FromIdTokenAsync(tokenResponse.IdentityToken, jwtReader).ConfigureAwait(false);
         }
 
         return response;

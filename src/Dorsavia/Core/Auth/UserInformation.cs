@@ -55,7 +55,7 @@ public class UserInformation
             return null;
         }
 
-        var result = new UserInformation
+        return new UserInformation
         {
             Name = GetClaimValue(claims, "name"),
             Email = GetClaimValue(claims, "email"),
@@ -63,6 +63,5 @@ public class UserInformation
             FamilyName = GetClaimValue(claims, "family_name"),
             Subject = GetClaimValue(claims, "sub"),
         };
-        return result;
     }
 }
